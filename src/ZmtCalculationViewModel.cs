@@ -15,7 +15,7 @@ namespace AlveFen.Product.Zonemeter.ViewModel
 		void IMvcObserver<ZmtProject>.Update(ZmtProject observable,
 			MvcObservableStatus status, object details)
 		{
-			if (status == MvcObservableStatus.Modified)
+			if (status == MvcObservableStatus.Updated)
 				UpdateField("ValueSizeUnit", false);
 		}
 
@@ -24,12 +24,12 @@ namespace AlveFen.Product.Zonemeter.ViewModel
 		{
 			switch (status)
 			{
-			case MvcObservableStatus.Added:
+			case MvcObservableStatus.Inserted:
 			case MvcObservableStatus.Removed:
 				RefreshObjects(true);
 				break;
 
-			case MvcObservableStatus.Modified:
+			case MvcObservableStatus.Updated:
 				UpdateFields(true);
 				break;
 			}
@@ -38,7 +38,7 @@ namespace AlveFen.Product.Zonemeter.ViewModel
 		void IMvcObserver<ZmtCalculation>.Update(ZmtCalculation observable,
 			MvcObservableStatus status, object details)
 		{
-			if (status == MvcObservableStatus.Modified &&
+			if (status == MvcObservableStatus.Updated &&
 				observable.ParentLayer == ((ZmtCalculation)Observable).ParentLayer)
 			{
 				RefreshObjects(false);
@@ -145,12 +145,12 @@ namespace AlveFen.Product.Zonemeter.ViewModel
 			RegisterReferenceInjection("Steps.Object", "Objects", true);
 			
 			RegisterValueInjection("Steps.CmdCalculationStepNew", delegate(object p, object v) {
-				return v ?? new ZmtCalculationStepCommand(typeof(ZmtCalculationStepCommand),
+				return v ?? new ZmtCalculationStepCommand(
 					"CmdCalculationStepNew", ((dynamic)p).Observable);
 			});
 
 			RegisterValueInjection("Steps.CmdCalculationStepDelete", delegate(object p, object v) {
-				return v ?? new ZmtCalculationStepCommand(typeof(ZmtCalculationStepCommand),
+				return v ?? new ZmtCalculationStepCommand(
 					"CmdCalculationStepDelete", ((dynamic)p).Observable);
 			});
 		}

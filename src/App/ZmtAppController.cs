@@ -32,7 +32,7 @@ namespace AlveFen.Product.Zonemeter
 
             RecentDocuments.GetInstance().Initialize((s) =>
             {
-                var newCt = new ZmtProjectContext().OpenFromFile(s);
+                new ZmtProjectContext().OpenFromFile(s);
             }, 10);
         }
 

@@ -1,7 +1,6 @@
 using AlveFen.Common;
 using AlveFen.Common.Mvc;
 using AlveFen.Common.Shell;
-using AlveFen.Common.Toolkit.Extensions;
 using AlveFen.FFrx.Mvc;
 
 namespace AlveFen.Product.Zonemeter.ViewModel

@@ -423,6 +423,7 @@ namespace AlveFen.Product.Zonemeter.Controller
             }
 
             this.Hide();
+            this.SelectFirstElse();
             this.Project = null;
             this.FilePath = "";
             return true;

@@ -1,9 +1,6 @@
 using AlveFen.Common.Mvc;
 using AlveFen.FFrx.Mvc;
-using AlveFen.FFrx.MvcModel;
 using AlveFen.Product.Zonemeter.Model;
-using TT = AlveFen.FFrx.MvcModel.DataContainer.TransactionType;
-using MM = AlveFen.Common.Model.Model;
 namespace AlveFen.Product.Zonemeter.ViewModel
 {
     public class ZmtPlotObjectViewModel : RichViewModel

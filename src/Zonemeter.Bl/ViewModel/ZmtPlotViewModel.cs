@@ -32,8 +32,8 @@ namespace AlveFen.Product.Zonemeter.ViewModel
 
 		void IMvcObserver<ZmtCalculation>.Update(ZmtCalculation observable, MvcObservableStatus status, object details)
 		{
-			if(status==MvcObservableStatus.Change
-			|| status==MvcObservableStatus.Add || status==MvcObservableStatus.Remove)
+			if(status==MvcObservableStatus.Updated
+			|| status==MvcObservableStatus.Inserted || status==MvcObservableStatus.Removed)
 				Graphics.UpdateCalculation(observable);
 		} // void
 

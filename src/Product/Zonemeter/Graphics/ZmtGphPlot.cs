@@ -46,15 +46,15 @@ namespace AlveFen.Product.Zonemeter.Graphics
         {
             switch (status)
             {
-                case MvcObservableStatus.New:
+                case MvcObservableStatus.Inserted:
                     if (observable is ZmtPlotPolygon) this.Objects.Add(new ZmtGphPolygonEdit(observable as ZmtPlotPolygon));
                     else throw new InvalidOperationException("Unknown Plot-Object!");
                     break;
-                case MvcObservableStatus.Present:
+                case MvcObservableStatus.Updated:
                     if (observable is ZmtPlotPolygon) (this.Objects.Find(observable) as ZmtGphPolygonEdit).Update();
                     else throw new InvalidOperationException("Unknown Plot-Object!");
                     break;
-                case MvcObservableStatus.Deleted: 
+                case MvcObservableStatus.Removed: 
                     this.Objects.FindAndRemove(observable); 
                     break;
             }

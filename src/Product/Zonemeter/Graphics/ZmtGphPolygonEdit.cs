@@ -1,7 +1,6 @@
 using AlveFen.Common.Geometry;
 using AlveFen.Common.Graphics;
 using AlveFen.FFrx.Common;
-using AlveFen.FFrx.Common.Objects;
 using AlveFen.FFrx.Mvc;
 using AlveFen.FFrx.Threading;
 using AlveFen.Product.Zonemeter.Model;

@@ -23,7 +23,7 @@ namespace AlveFen.Product.Zonemeter.Model
             get
             {
                 var vertexes = this.SiblingVertices.ToList();
-                var position = vertexes.IndexOf(value: this);
+                var position = vertexes.IndexOf(this);
                 if (position == 0) return vertexes[vertexes.Count - 1];
                 else if (position > 0) return vertexes[position - 1];
                 else return this;

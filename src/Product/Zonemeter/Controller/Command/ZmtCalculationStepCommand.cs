@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using AlveFen.FFrx.Common;
-using AlveFen.FFrx.Common.Objects;
 using AlveFen.FFrx.Mvc;
 using AlveFen.Product.Zonemeter.Model;
 

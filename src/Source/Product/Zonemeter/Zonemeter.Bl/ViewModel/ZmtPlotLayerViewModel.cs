@@ -9,7 +9,7 @@ namespace AlveFen.Product.Zonemeter.ViewModel {
         void IMvcObserver<ZmtPlotLayer>.Update(ZmtPlotLayer observable,
                 MvcObservableStatus status, object details) {
             if (ReferenceEquals(observable, Observable) &&
-                status == MvcObservableStatus.ValueChanged) {
+                status == MvcObservableStatus.Updated) {
                 UpdateFields(false);
             }
         }
