@@ -96,6 +96,6 @@ namespace AlveFen.Common.Geometry
         }
 
         public static DoublePoint ApplyRaster(this DoublePoint point, double raster) =>
-            raster > 0 ? new DoublePoint(Math.Round(point.X / raster) * raster, Math.Round(point.Y / raster) * raster) : point;
+            raster > 0 ? new DoublePoint(Math.Round(point.X / raster, MidpointRounding.AwayFromZero) * raster, Math.Round(point.Y / raster, MidpointRounding.AwayFromZero) * raster) : point;
     }
 }

@@ -107,15 +107,21 @@ namespace AlveFen.FFrx.Mvc
             Send(o, MvcObservableStatus.Removed, details);
         }
 
+        static readonly Queue<Action> pending = new Queue<Action>();
+        static bool sending;
+
+        /// <summary>Tells the observers; a notification raised while one runs waits until that one has reached all observers.</summary>
         void Send(object o, MvcObservableStatus status, object details)
         {
             foreach (var observer in Observers)
                 foreach (var type in observer.GetType().GetInterfaces())
                     if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(IMvcObserver<>) && type.GetGenericArguments()[0].IsInstanceOfType(o))
-                    {
-                        try { type.GetMethod("Update").Invoke(observer, new[] { o, status, details }); }
-                        catch (TargetInvocationException e) { ExceptionDispatchInfo.Capture(e.InnerException).Throw(); }
-                    }
+                        pending.Enqueue(() => type.GetMethod("Update").Invoke(observer, new[] { o, status, details }));
+            if (sending) return;
+            sending = true;
+            try { while (pending.Count > 0) pending.Dequeue()(); }
+            catch (TargetInvocationException e) { pending.Clear(); ExceptionDispatchInfo.Capture(e.InnerException).Throw(); }
+            finally { sending = false; }
         }
     }
 

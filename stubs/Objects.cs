@@ -167,6 +167,7 @@ namespace AlveFen.FFrx.Common
             foreach (var o in states.Keys.Where(o => current.states.TryGetValue(o, out var c) && !Same(c, states[o]))
                 .Select(o => o as DataObject ?? Objects[0].MetaSession.Owners[o]).Distinct().ToList())
                 o.Change();
+            foreach (var o in Objects.Where(context.Visible.Contains)) o.RefreshObserver();
         }
     }
 }

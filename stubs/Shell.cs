@@ -68,7 +68,7 @@ Dialogs: a path for open/save (empty = cancel); yes, no or cancel for a question
             if (w.Length == 0) return;
             output.WriteLine("> " + line.Trim());
             try { Act(w); }
-            catch (Exception e) when (!(e is OutOfMemoryException)) { ShowMessage("error: " + e.Message); }
+            catch (Exception e) when (!(e is OutOfMemoryException)) { ShowMessage("error: " + e); }
             UIDispatcher.GetInstance().DoEvents();
             if (!Exited) Print();
         }
@@ -134,6 +134,7 @@ Dialogs: a path for open/save (empty = cancel); yes, no or cancel for a question
             output.WriteLine("== ZONEmeter ==");
             var pages = main.GetChildren("Pages");
             for (int i = 0; i < pages.Count; i++) output.WriteLine($"page {i + 1}{(pages[i] == Page ? " (current)" : "")}: {Value(pages[i], "FileName")}");
+            output.WriteLine("checked: " + string.Join(" ", commands.SelectMany(g => g.Value).Where(c => c.IsChecked).Select(c => c.Key)));
             if (Page == null) return;
             output.WriteLine("project page: " + Fields(Page));
             if (View == null) return;

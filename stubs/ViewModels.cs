@@ -95,7 +95,7 @@ namespace AlveFen.FFrx.Mvc
             (Observable is DataObject ? Meta.Shown(Observable.GetType()).Select(p => p.Name) : Enumerable.Empty<string>())
             .Concat(Injections.Keys.Where(k => !k.Contains('.')))
             .Concat(Parent?.Injections.Keys.Where(k => k.StartsWith(SetName + ".")).Select(k => k.Substring(SetName.Length + 1)) ?? Enumerable.Empty<string>())
-            .Concat(SingleSelects.Keys).Concat(References.Keys).Concat(Fields.Keys).Distinct();
+            .Concat(SingleSelects.Keys).Concat(References.Keys.Where(k => !k.Contains('.'))).Concat(Fields.Keys).Distinct();
 
         public object GetField(string name)
         {
