@@ -83,7 +83,7 @@ namespace AlveFen.Common.App
 
         public List<string> Items { get; } = new List<string>();
 
-        static string FilePath => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), AppController.GetInstance().AppName, "RecentDocuments.txt");
+        static string FilePath => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.Create), AppController.GetInstance().AppName, "RecentDocuments.txt");
 
         public void Initialize(Action<string> open, int max)
         {

@@ -64,7 +64,7 @@ namespace AlveFen.FFrx.Mvc
         {
             var off = exclusive ? Selected.Where(s => s != o && s.GetType() == o?.GetType()).ToList() : new List<object>();
             foreach (var s in off) UnSelect(s, details);
-            if (Selected.Add(o)) UpdateObservers(o, MvcObservableStatus.Updated, details);
+            if (Selected.Add(o) || off.Count > 0) UpdateObservers(o, MvcObservableStatus.Updated, details);
         }
 
         public void UnSelect(object o, object details = null)

@@ -256,11 +256,18 @@ Dialogs: a path for open/save (empty = cancel); yes, no or cancel for a question
             return input.ReadLine()?.Trim();
         }
 
-        public bool OpenFile(string description, string extension, out string fileName) =>
-            !string.IsNullOrEmpty(fileName = Ask($"Open {description} (*.{extension}): path?"));
+        /// <summary>A file dialog: asks for a path and answers it in full; empty is cancel.</summary>
+        bool AskFile(string question, out string fileName)
+        {
+            fileName = Ask(question);
+            if (string.IsNullOrEmpty(fileName)) return false;
+            fileName = Path.GetFullPath(fileName);
+            return true;
+        }
 
-        public bool SaveFile(string description, string extension, out string fileName) =>
-            !string.IsNullOrEmpty(fileName = Ask($"Save {description} (*.{extension}): path?"));
+        public bool OpenFile(string description, string extension, out string fileName) => AskFile($"Open {description} (*.{extension}): path?", out fileName);
+
+        public bool SaveFile(string description, string extension, out string fileName) => AskFile($"Save {description} (*.{extension}): path?", out fileName);
 
         public bool ConfirmMessage(string title, string message, out bool cancel)
         {

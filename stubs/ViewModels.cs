@@ -119,7 +119,7 @@ namespace AlveFen.FFrx.Mvc
             var property = target?.GetType().GetProperty(name.Substring(dot + 1));
             if (Reference(name) is string set && value is string index) value = GetChildren(set)[int.Parse(index) - 1].Observable;
             if (property?.GetSetMethod(true) == null) { Fields[name] = value; RaisePropertyChanged(name); return; }
-            var owner = target as DataObject ?? ((DataObject)Observable).MetaSession.Owners[target];
+            var owner = target as DataObject ?? MvcContext.MetaSession.Owners[target];
             void Write()
             {
                 owner.BeginChange();
