@@ -51,5 +51,14 @@ namespace AlveFen.Product.Zonemeter.Model
             return plotObject != this.ParentCalculation.AttachedObject
                 && !this.ParentCalculation.Steps.Any(s => s != this && s.Object == plotObject);
         }
+
+        /// <summary>
+        /// The DoCompute method computes the parent calculation again.
+        /// </summary>
+        protected override void DoCompute()
+        {
+            base.DoCompute();
+            this.ParentCalculation.Compute();
+        }
     }
 }
