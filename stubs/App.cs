@@ -48,8 +48,8 @@ namespace AlveFen.Common.App
 
         protected virtual void Initialize()
         {
-            MetaSession = new MetaSession();
-            MvcContext = new MvcContext(MetaSession, false, false);
+            MetaSession ??= new MetaSession();
+            MvcContext ??= new MvcContext(MetaSession, false, false);
             UIMediator ??= new ShellWindow(Console.In, Console.Out);
         }
 
