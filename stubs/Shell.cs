@@ -68,7 +68,7 @@ Dialogs: a path for open/save (empty = cancel); yes, no or cancel for a question
             if (w.Length == 0) return;
             output.WriteLine("> " + line.Trim());
             try { Act(w); }
-            catch (Exception e) when (!(e is OutOfMemoryException)) { ShowMessage("error: " + e); }
+            catch (Exception e) when (!(e is OutOfMemoryException)) { ShowMessage("error: " + e.Message); }
             UIDispatcher.GetInstance().DoEvents();
             if (!Exited) Print();
         }
