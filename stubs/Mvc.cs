@@ -141,8 +141,8 @@ namespace AlveFen.FFrx.Mvc
         public void Record(Action action)
         {
             if (depth > 0) { action(); return; }
-            var before = new Snapshot(Context.Roots);
             var roots = Context.Roots.ToList();
+            var before = new Snapshot(roots);
             depth++;
             try { action(); }
             finally { depth--; }

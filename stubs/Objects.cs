@@ -2,6 +2,7 @@
 // not the maker's code.
 using System;
 using System.Collections;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
@@ -19,7 +20,9 @@ namespace AlveFen.FFrx.Common
         static bool Has<T>(PropertyInfo p) where T : Attribute => p.IsDefined(typeof(T), true);
         static IEnumerable<PropertyInfo> All(Type t) => t.GetProperties(BindingFlags.Public | BindingFlags.Instance);
         /// <summary>Every attributed property with a setter.</summary>
-        public static IEnumerable<PropertyInfo> Persisted(Type t) => All(t).Where(p => p.GetSetMethod(true) != null && p.IsDefined(typeof(MetaAttribute), true));
+        static readonly ConcurrentDictionary<Type, PropertyInfo[]> persisted = new ConcurrentDictionary<Type, PropertyInfo[]>();
+        public static IEnumerable<PropertyInfo> Persisted(Type t) =>
+            persisted.GetOrAdd(t, type => All(type).Where(p => p.GetSetMethod(true) != null && p.IsDefined(typeof(MetaAttribute), true)).ToArray());
         public static IEnumerable<PropertyInfo> Lists(Type t) => Persisted(t).Where(Has<OneToManyAttribute>);
         public static bool IsReference(PropertyInfo p) => Has<ManyToOneAttribute>(p);
         public static bool IsComponent(PropertyInfo p) => Has<ComponentAttribute>(p) && p.PropertyType.IsClass;
@@ -124,11 +127,12 @@ namespace AlveFen.FFrx.Common
         void Visit(object o)
         {
             var props = Meta.Persisted(o.GetType()).ToList();
+            var lists = Meta.Lists(o.GetType()).ToList();
             var state = new object[props.Count + 1];
             for (int i = 0; i < props.Count; i++)
             {
                 object v = props[i].GetValue(o);
-                state[i] = Meta.Lists(o.GetType()).Contains(props[i]) ? ((IEnumerable)v).Cast<object>().ToArray() : v;
+                state[i] = lists.Contains(props[i]) ? ((IEnumerable)v).Cast<object>().ToArray() : v;
             }
             if (o is DataObject d) { state[props.Count] = d.IsActive; Objects.Add(d); }
             states[o] = state;
