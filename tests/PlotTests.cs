@@ -115,6 +115,15 @@ namespace AlveFen.Product.Zonemeter.Tests
             Do("click 20 10", "CmdDelete");
             Assert.Empty(Plot.Objects);
             Assert.DoesNotContain("polygon 0;0", Do("CmdPlotObjectDelete"));
+
+            DrawPolygon(0, 0, 20, 0, 20, 10, 0, 10);
+            DrawPolygon(40, 0, 60, 0, 60, 10);
+            polygon = Plot.Objects.First();
+            Do("click 0 10");
+            Current.Select(Plot.Objects.Last(), false);
+            Do("CmdDelete");
+            Assert.Equal("0;0 20;0 20;10", Points(polygon));
+            Assert.Equal(2, Plot.Objects.Count());
         }
 
         [Fact]

@@ -62,6 +62,18 @@ namespace AlveFen.Product.Zonemeter.Tests
         }
 
         [Fact]
+        public void NewOrOpenInAChangedProjectKeepsItWhenTheSaveQuestionIsCancelled()
+        {
+            Do("CmdDocumentNew");
+            var project = Current.Project;
+            Answer("cancel\ncancel\n");
+            Current.New();
+            Current.OpenFromFile(Path.GetFullPath("Data/sample.zmp"));
+            Assert.Same(project, Current.Project);
+            Assert.Equal(2, Output.ToString().Split("? Save document").Length - 1);
+        }
+
+        [Fact]
         public void CloseAllIsOfferedWithMoreThanOneProjectAndAsksForEach()
         {
             Do("CmdDocumentNew");

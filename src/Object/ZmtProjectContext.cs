@@ -228,7 +228,7 @@ namespace AlveFen.Product.Zonemeter.Controller
         {
             if (this.Project != null)
             {
-                this.Close();
+                if (!this.Close()) return;
             }
             this.alternativeFileName = string.Format("new {0}", ++newcount);
             this.Project = this.MetaSession.CreateInstance<ZmtProject>(this);
@@ -259,8 +259,8 @@ namespace AlveFen.Product.Zonemeter.Controller
                         }
                     }
 
-                    if (this.Project != null)
-                        this.Close();
+                    if (this.Project != null && !this.Close())
+                        return;
 
                     XDocument document = XDocument.Load(filePath);
 
@@ -414,7 +414,7 @@ namespace AlveFen.Product.Zonemeter.Controller
                                                    string.Format(this.UIMediator.GetResourceString("Message_Document_Save", ""), this.FileName), 
                                                    out bool cancel))
                 {
-                    if (!this.SaveToFile(true))
+                    if (!this.SaveToFile((!string.IsNullOrEmpty(this.FilePath))&&(this.CanSaveToFile(this.FilePath))))
                         return false;
                 }
 

@@ -73,8 +73,8 @@ namespace AlveFen.Product.Zonemeter.Controller
         protected override void DoExecute()
         {
             var item = MvcContext.Selected.SelectSingle<ZmtPlotObject>();
-            var objects = item.ParentPlot.Objects as IList<ZmtPlotObject>;
-            int index = objects.IndexOf(item);
+            var objects = item?.ParentPlot.Objects as IList<ZmtPlotObject>;
+            int index = objects?.IndexOf(item) ?? -1;
 
             switch (Key)
             {
