@@ -37,8 +37,8 @@ namespace AlveFen.Product.Zonemeter.Controller
             {
                 if (MvcContext != null)
                 {
-                    ZmtProjectViewModel prentPPjtVm = MvcContext.Observers.OfType<ZmtProjectViewModel>().SingleOrDefault();
-                    return prentPPjtVm?.Navigation;
+                    ZmtProjectViewModel projectViewModel = MvcContext.Observers.OfType<ZmtProjectViewModel>().SingleOrDefault();
+                    return projectViewModel?.Navigation;
                 }
                 return null;
             }
