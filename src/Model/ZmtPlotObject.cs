@@ -35,7 +35,7 @@ namespace AlveFen.Product.Zonemeter.Model
         }
 
         /// <summary>
-        /// Position des Plot-Objekts innerhalb des Pplot
+        /// Position des Plot-Objekts innerhalb des Plots
         /// </summary>
         [Column("Position", XtDataType.String, 0, 0, false, false, true, MetaUsage.AppFunction)]
         public int Position
@@ -66,18 +66,18 @@ namespace AlveFen.Product.Zonemeter.Model
         public bool IsValid { get; protected set; }
 
         /// <summary>
-        /// Assoziation zum zugehörigen Pplot-Objekt
+        /// Assoziation zum zugehörigen Plot
         /// </summary>
         [ManyToOne("", false, MetaUsage.AppFunction)]
         public ZmtPlot ParentPlot => (ZmtPlot)this.Parent;
 
         /// <summary>
-        /// Abkürzung zum Pproject über Pplot
+        /// Abkürzung zum Projekt über den Plot
         /// </summary>
         public ZmtProject ParentProject => ParentPlot.ParentProject;
 
         /// <summary>
-        /// Alle verbundenen Pcalculations
+        /// Alle verbundenen Calculations
         /// </summary>
         public IEnumerable<ZmtCalculation> Calculations
         {
@@ -99,7 +99,7 @@ namespace AlveFen.Product.Zonemeter.Model
         }
 
         /// <summary>
-        /// Berechnet den Wert für csType
+        /// Berechnet den Wert für calculationType
         /// </summary>
         public double ComputeValue(ZmtCalculationType calculationType, SizeUnitId sizeUnitId)
         {

@@ -8,7 +8,7 @@ using System.Linq;
 namespace AlveFen.Product.Zonemeter.Model
 {
     /// <summary>
-    /// Polygon eines zugehörigen Pplot-Objects
+    /// Polygon eines zugehörigen Plots
     /// </summary>
     [Entity("", MetaUsage.PublicReadOnly)]
     [DiscriminatorValue("Polygon", MetaUsage.PublicReadOnly)]
