@@ -82,9 +82,6 @@ namespace AlveFen.Common.Geometry
         static bool Cross(DoublePoint a, DoublePoint b, DoublePoint c, DoublePoint d) =>
             Side(a, b, c) * Side(a, b, d) < 0 && Side(c, d, a) * Side(c, d, b) < 0;
 
-        /// <summary>True if both hold the same points in the same order.</summary>
-        public static bool CompareX(this IEnumerable<DoublePoint> points, IEnumerable<DoublePoint> other) => points.SequenceEqual(other);
-
         public static DoublePoint GetCentroid(this IEnumerable<DoublePoint> points)
         {
             var p = points.ToList();

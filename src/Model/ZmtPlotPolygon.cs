@@ -58,7 +58,7 @@ namespace AlveFen.Product.Zonemeter.Model
         /// <param name="points">Verwendete Polygonpunkte</param>
         public void ChangePoints(IEnumerable<DoublePoint> points, MetaUsage usage = MetaUsage.AppFunction)
         {
-            if (points.CompareX(Points))
+            if (points.SequenceEqual(Points))
             {
                 return;
             }
