@@ -17,8 +17,8 @@ namespace AlveFen.FFrx.Common
         /// <summary>1-based position of item, 0 if absent.</summary>
         public static int PositionOf<T>(this IEnumerable<T> source, T item) => source.IndexOf(item) + 1;
 
-        /// <summary>The single item, or default when there is none or more than one.</summary>
-        public static T SingleOrEverDefault<T>(this IEnumerable<T> source)
+        /// <summary>The only item, or default when there is none or more than one.</summary>
+        internal static T OnlyOrDefault<T>(this IEnumerable<T> source)
         {
             var items = source.Take(2).ToList();
             return items.Count == 1 ? items[0] : default;

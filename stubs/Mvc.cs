@@ -27,9 +27,9 @@ namespace AlveFen.FFrx.Mvc
         internal bool Remove(object o) => items.Remove(o);
         public bool Contains<T>(T o) => o != null && items.Contains(o);
         public IEnumerable<T> Select<T>() => items.OfType<T>().ToList();
-        public T SelectSingle<T>() => Select<T>().SingleOrEverDefault();
+        public T SelectSingle<T>() => Select<T>().OnlyOrDefault();
         /// <summary>The single selected T that has a selected ancestor of type scope.</summary>
-        public T SelectSingle<T>(Type scope) => InScope<T>(scope).SingleOrEverDefault();
+        public T SelectSingle<T>(Type scope) => InScope<T>(scope).OnlyOrDefault();
         public int SelectCount<T>(Type scope) => InScope<T>(scope).Count();
         IEnumerable<T> InScope<T>(Type scope) => Select<T>().Where(o =>
         {

@@ -100,7 +100,7 @@ namespace AlveFen.FFrx.Mvc
         public object GetField(string name)
         {
             if (Sets.ContainsKey(name)) return GetChildren(name);
-            if (SingleSelects.TryGetValue(name, out var selection)) return GetChildren(selection).SingleOrEverDefault();
+            if (SingleSelects.TryGetValue(name, out var selection)) return GetChildren(selection).OnlyOrDefault();
             var property = ModelProperty(name);
             object value = property != null ? property.GetValue(Observable) : Fields.GetValueOrDefault(name);
             if (Reference(name) is string set) return GetChildren(set).FirstOrDefault(i => Equals(i.Observable, value));

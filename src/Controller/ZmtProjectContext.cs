@@ -144,7 +144,7 @@ namespace AlveFen.Product.Zonemeter.Controller
             => ZmtAppController.GetInstance().DeployContext.Visible.Select<ZmtProjectContext>();
 
         public static ZmtProjectContext SelectedProjectContext
-            => ProjectContexts.Where((ct) => ct.Selected.Contains(ct.Project)).SingleOrEverDefault<ZmtProjectContext>();
+            => ProjectContexts.Where((ct) => ct.Selected.Contains(ct.Project)).SingleOrDefault<ZmtProjectContext>();
 
         public ZmtPlotMode PlotMode { get; set; }
         #endregion
