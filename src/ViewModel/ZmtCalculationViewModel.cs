@@ -93,8 +93,7 @@ namespace AlveFen.Product.Zonemeter.ViewModel
 				return ((dynamic)p).AttachedObject.Name;
 			});
 
-			RegisterSynchronizedSet(((ZmtProjectViewModel)
-				GetSomeParent<ZmtProjectViewModel>()).GetChildren("SizeUnits"), "SizeUnits");
+			RegisterSynchronizedSet(GetSomeParent<ZmtProjectViewModel>().GetChildren("SizeUnits"), "SizeUnits");
 
 			RegisterValueInjection("SizeUnits.DisplayText", delegate(object p, object v) {
 				return AppController.GetInstance().UIMediator.
@@ -129,8 +128,7 @@ namespace AlveFen.Product.Zonemeter.ViewModel
 				return ((dynamic)p).Steps?.Count > 0;
 			});
 
-			RegisterSynchronizedSet(((ZmtPlotViewModel)GetSomeParent<ZmtPlotViewModel>()).
-				GetChildren("Objects"), "Objects");
+			RegisterSynchronizedSet(GetSomeParent<ZmtPlotViewModel>().GetChildren("Objects"), "Objects");
 
 			RegisterValueInjection("Objects.Value", delegate(object p, object v) {
 				ZmtCalculation calculation = (ZmtCalculation)Observable;
