@@ -28,7 +28,7 @@ namespace AlveFen.Product.Zonemeter
         public override void Startup()
         {
             base.Startup();
-            var ui = ZmtMainViewModel.GetInstance();
+            ZmtMainViewModel.GetInstance();
 
             RecentDocuments.GetInstance().Initialize((s) =>
             {

@@ -246,7 +246,7 @@ namespace AlveFen.Product.Zonemeter.Controller
         /// </summary>
         public void OpenFromFile(string filePath)
         {
-            using (ProgressExecution pe = new ProgressExecution("Progress_DocumentOpen", new string[] { filePath }, 0d, true, false, true))
+            using (new ProgressExecution("Progress_DocumentOpen", new string[] { filePath }, 0d, true, false, true))
             {
                 using (new BenchmarkExecution(this, ".OpenFromFile(" + filePath + ")"))
                 {

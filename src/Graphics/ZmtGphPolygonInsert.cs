@@ -67,7 +67,6 @@ namespace AlveFen.Product.Zonemeter.Graphics
         protected override void DoEdited(bool isMoved)
         {
             base.DoEdited(isMoved);
-            var points = this.Points.ToArray();
             WorkDispatcher.GetInstance().Invoke(() =>
             { 
                 if (this.Points.Count() > 2) this.Observable.AddPolygon(this.Points);
