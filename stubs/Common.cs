@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
-using System.Reflection;
 
 namespace AlveFen.FFrx.Common
 {
@@ -123,8 +122,6 @@ namespace AlveFen
             foreach (var item in source) { if (Equals(item, value)) return i; i++; }
             return -1;
         }
-
-        public static Assembly GetAssembly(this Type type) => type.Assembly;
 
         public static IEnumerable<T> AsSingle<T>(this T item) { yield return item; }
     }

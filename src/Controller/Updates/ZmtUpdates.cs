@@ -26,7 +26,7 @@ namespace AlveFen.Product.Zonemeter.Controller.Updates
             if (updates == null)
             {
                 updates = new Dictionary<Version, ZmtFileUpdate>();
-                Type[] classes = typeof(ZmtFileUpdate).GetAssembly().GetTypes().Where((t) => !t.IsAbstract && typeof(ZmtFileUpdate).IsAssignableFrom(t)).ToArray();
+                Type[] classes = typeof(ZmtFileUpdate).Assembly.GetTypes().Where((t) => !t.IsAbstract && typeof(ZmtFileUpdate).IsAssignableFrom(t)).ToArray();
 
                 foreach (Type cls in classes)
                 {
