@@ -102,18 +102,18 @@ namespace AlveFen.Product.Zonemeter.ViewModel
 
 			RegisterValueInjection("SizeUnit", delegate(object p, object v) {
 				ZmtCalculation calculation = (ZmtCalculation)Observable;
-				string x = calculation.SizeUnitId.ToString();
+				string sizeUnit = calculation.SizeUnitId.ToString();
 			
 				switch (calculation.CalculationType)
 				{
 				case ZmtCalculationType.Area:
-					x += "²"; break;
+					sizeUnit += "²"; break;
 
 				case ZmtCalculationType.Volume:
-					x += "³"; break;
+					sizeUnit += "³"; break;
 				}
 				
-				return x;
+				return sizeUnit;
 			});
 
 			RegisterValueInjection("Value", delegate(object p, object v) {
@@ -162,15 +162,15 @@ namespace AlveFen.Product.Zonemeter.ViewModel
 
 		private void RefreshObjects(bool reload)
 		{
-			foreach (MvcViewModel x in GetChildren("Steps"))
+			foreach (MvcViewModel stepViewModel in GetChildren("Steps"))
 			{
-				ZmtCalculationStep step = x.Observable as ZmtCalculationStep;
+				ZmtCalculationStep step = stepViewModel.Observable as ZmtCalculationStep;
 
 				UpdateSet("Objects", false);
 
 				if (reload)
 				{
-					var objects = x.GetChildren("Objects");
+					var objects = stepViewModel.GetChildren("Objects");
 
 					objects.BeginSuppressNotifications();
 					try
